@@ -374,6 +374,7 @@ namespace Ixvirex
 
             // MARK: 1. 取下updater_setting_version 版號
             IEnumerator<int> e;
+            bool isSettingVersionChanged = false;
             {
                 MainFlow.LoadUpdaterSettingVersion process = new MainFlow.LoadUpdaterSettingVersion(UPDATER_SETTING_VER_URL);
 
@@ -389,8 +390,31 @@ namespace Ixvirex
                     {
                         this.ClearAllVersionValue();
                         mValue_updaterSettingVersion = process.Version;
+                        isSettingVersionChanged = true;
                     }
                     yield return (int)ProgressType.GetUpdaterSettingVersion;
+                }
+                else if (this.ErrorReport(process.ErrorLog, process.ErrorMessage))
+                {
+                    yield break;
+                }
+            }
+
+
+            // MARK: 1.1 版號變更, 刪除本地遊戲檔案
+            if (isSettingVersionChanged)
+            {
+                MainFlow.DeleteLocalFiles process = new MainFlow.DeleteLocalFiles(GameFolder);
+
+                e = process.GetEnumerator();
+                while (e.MoveNext())
+                {
+                    yield return e.Current;
+                }
+
+                if (process.Result)
+                {
+                    yield return (int)ProgressType.DeleteAllFiles;
                 }
                 else if (this.ErrorReport(process.ErrorLog, process.ErrorMessage))
                 {

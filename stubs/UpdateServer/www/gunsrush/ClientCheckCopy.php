@@ -1,0 +1,1 @@
+{"result":"ok","svnbin":{"url":"http://svnbin.example/r120"}}
