@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using CompressProject;
@@ -38,12 +37,7 @@ namespace Ixvirex.Tests
             // the folder with its files, then no folder
             for (int run = 0; run < 2; ++run)
             {
-                DeleteLocalFiles process = new DeleteLocalFiles(gameFolder);
-                IEnumerator<int> e = process.GetEnumerator();
-                while (e.MoveNext())
-                {
-                }
-                Assert.True(process.Result);
+                Assert.True(UpdateStepsTests.Run(new DeleteLocalFiles(gameFolder)).Result);
                 Assert.False(Directory.Exists(gameFolder));
             }
         }

@@ -49,7 +49,7 @@ namespace Ixvirex.Tests
         }
 
         // as MainWindow drives a step: enumerate until done, then read Result
-        static T Run<T>(T _flow) where T : FlowBase
+        internal static T Run<T>(T _flow) where T : FlowBase
         {
             IEnumerator<int> e = _flow.GetEnumerator();
             while (e.MoveNext())
