@@ -107,6 +107,7 @@ namespace Ixvirex
         private int barDestinationValue = 0;
         private bool isWorkFinished = false;
         private bool isGoplay = false;
+        private int mIsStepping = 0;
 
         private int bluebarDelta = 5;
         private int blueBarStatusValue = 0;
@@ -196,7 +197,7 @@ namespace Ixvirex
                     }
                     else if (pathIndex >= 0)
                     {
-                        if (p.Substring(pathIndex - 1, 1)[0] != System.IO.Path.DirectorySeparatorChar)
+                        if (pathIndex > 0 && p.Substring(pathIndex - 1, 1)[0] != System.IO.Path.DirectorySeparatorChar)
                         {
                             appLauncherName = string.Empty;
                             continue;
@@ -266,6 +267,10 @@ namespace Ixvirex
 
         private void StopTimer()
         {
+            if (appTimer == null)
+            {
+                return;
+            }
             appTimer.Stop();
             appTimer.Dispose();
             appTimer = null;
@@ -274,7 +279,7 @@ namespace Ixvirex
         private void appTimer_Tick(object sender, ElapsedEventArgs e)
         {
             this.workStepInterval += this.appTimerInterval;
-            if (this.workStepInterval >= 1000)
+            if (this.workStepInterval >= 1000 && Interlocked.CompareExchange(ref this.mIsStepping, 1, 0) == 0)
             {
                 System.Random r = new System.Random();
                 this.bluebarDelta = r.Next(1, 26); //get rand int in [x, y)
@@ -291,6 +296,7 @@ namespace Ixvirex
                     this.isGoplay = true;
                     this.Dispatcher.Invoke(new System.Action(this.GoPlay));
                 }
+                this.mIsStepping = 0;
             }
 
             if (this.isWorkFinished)
@@ -760,7 +766,7 @@ namespace Ixvirex
                     {
                         if (subRegistryKey == null)
                         {
-                            parentRegistryKey.CreateSubKey(this.registrySubKey);
+                            parentRegistryKey.CreateSubKey(this.registrySubKey).Close();
                         }
                         else
                         {

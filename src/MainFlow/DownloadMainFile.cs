@@ -12,6 +12,7 @@ namespace MainFlow
 
         string mURL;
         string mPath;
+        bool mCompleted;
 
         public DownloadMainFile(string _url, string _folderPath, string _fileName)
         {
@@ -62,13 +63,17 @@ namespace MainFlow
                     continue;
                 }
 
-                while (!Result)
+                while (!mCompleted)
                 {
                     yield return 0;
                 }
 
-                Result = true;
-                yield break;
+                if (Result)
+                {
+                    yield break;
+                }
+                mCompleted = false;
+                ++count;
             }
         }
         void myWebClient_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
@@ -81,7 +86,13 @@ namespace MainFlow
         }
         void myWebClient_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
-            Result = true;
+            ((WebClient)sender).Dispose();
+            if (e.Error != null)
+            {
+                mErrorLog = string.Format("<GRUpdater>Error occur in 下載主程式: {0}", e.Error.Message);
+            }
+            Result = e.Error == null;
+            mCompleted = true;
         }
     }
 }

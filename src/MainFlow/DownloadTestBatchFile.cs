@@ -29,8 +29,10 @@ namespace MainFlow
 
             try
             {
-                WebClient web = new WebClient();
-                web.DownloadFile(downloadFileURL, downloadPath);
+                using (WebClient web = new WebClient())
+                {
+                    web.DownloadFile(downloadFileURL, downloadPath);
+                }
                 Result = true;
             }
             catch

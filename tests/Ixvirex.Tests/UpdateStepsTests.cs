@@ -127,6 +127,12 @@ namespace Ixvirex.Tests
             Assert.False(process.Result);
             Assert.False(string.IsNullOrEmpty(process.ErrorMessage));
             Assert.Contains(url, process.ErrorLog);
+
+            // a package that isn't served fails the download
+            Directory.CreateDirectory(mFolder);
+            DownloadMainFile download = Run(new DownloadMainFile("http://svnbin.example/missing/", mFolder, "MD5File"));
+            Assert.False(download.Result);
+            Assert.Contains("404", download.ErrorLog);
         }
     }
 }

@@ -29,7 +29,7 @@ namespace ICSharpCode.SharpZipLib.Zip
 		/// <summary>
 		/// BZip2
 		/// </summary>
-		BZip2 = 11,
+		BZip2 = 12,
 
 		/// <summary>
 		/// WinZip special for Aes encrypted entries.
