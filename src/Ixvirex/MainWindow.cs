@@ -189,15 +189,14 @@ namespace Ixvirex
                         nextEXE_isLauncher = false;
                         continue;
                     }
-                    int pathIndex = int.MinValue;
-                    pathIndex = p.LastIndexOf("gunsrush_launcher");
+                    int pathIndex = p.LastIndexOf("gunsrush_launcher");
                     if (p.IndexOf("GRLauncher") >= 0)
                     {
                         appLauncherName = "GRLauncher.exe";
                     }
                     else if (pathIndex >= 0)
                     {
-                        if (pathIndex > 0 && p.Substring(pathIndex - 1, 1)[0] != System.IO.Path.DirectorySeparatorChar)
+                        if (pathIndex > 0 && p[pathIndex - 1] != System.IO.Path.DirectorySeparatorChar)
                         {
                             appLauncherName = string.Empty;
                             continue;
@@ -212,8 +211,7 @@ namespace Ixvirex
                             }
                             else
                             {
-                                int indexOfEXE = int.MinValue;
-                                indexOfEXE = p.IndexOf(".exe", pathIndex + 17);
+                                int indexOfEXE = p.IndexOf(".exe", pathIndex + 17);
                                 if (indexOfEXE > pathIndex + 17)
                                 {
                                     launcherName_SourceEXE = p.Substring(pathIndex, indexOfEXE - pathIndex + 4);
@@ -861,8 +859,6 @@ namespace Ixvirex
                     + "gunsrush_launcher.exe") :
                     (FOLDER_PATH_PERSISTENT + appLauncherName);
 
-            string finalPath = shortCutPath;
-
             Type t = Type.GetTypeFromCLSID(new Guid("72C24DD5-D70A-438B-8A42-98424B88AFB8"));
             object persistFile = Activator.CreateInstance(t);
             try
@@ -871,7 +867,7 @@ namespace Ixvirex
                 try
                 {
                     t.InvokeMember("TargetPath", System.Reflection.BindingFlags.SetProperty,
-                        null, link, new object[] { finalPath });
+                        null, link, new object[] { shortCutPath });
                     t.InvokeMember("Save", System.Reflection.BindingFlags.InvokeMethod, null, link, null);
                 }
                 finally
