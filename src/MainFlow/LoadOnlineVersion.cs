@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using System.Net;
 using System.IO;
 
@@ -54,14 +53,12 @@ namespace MainFlow
 
                         JSONObject json = new JSONObject(message);
                         JSONObject fileList = new JSONObject(Convert.ToString(json.list[0]));
-                        StringBuilder sb = new StringBuilder();
                         foreach (System.Object file in fileList.list)
                         {
                             string version = Convert.ToString(file);
                             if (!string.IsNullOrEmpty(version))
                             {
                                 mRequireVersions.Add(version);
-                                sb.AppendFormat(" {0} ", version);
                             }
                         }
 
